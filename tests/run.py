@@ -3,10 +3,10 @@
 import os, shutil, socket, sqlite3, subprocess, sys, tempfile, time
 
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
-BUILD = os.path.join(ROOT, "src", "bin", "Debug", "net48")
 # Under Mono, get_kt looks for the call log under this name in the working folder.
 LOG = "\\KT CallManager office\\KTOpenAPI\\KPD_API.dat"
 results = []
+TMP = tempfile.mkdtemp()
 
 
 def check(name, ok, detail):
@@ -14,25 +14,9 @@ def check(name, ok, detail):
     print(("PASS " if ok else "FAIL ") + name + ("" if ok else ": " + repr(detail)), flush=True)
 
 
-def start_crm(out_path):
-    with socket.socket() as s:
-        s.bind(("127.0.0.1", 0))
-        port = s.getsockname()[1]
-    crm = subprocess.Popen([sys.executable, os.path.join(ROOT, "stubs", "crm.py"), str(port)],
-                           stdout=open(out_path, "w"))
-    for _ in range(100):
-        try:
-            socket.create_connection(("127.0.0.1", port), 0.1).close()
-            return crm, port
-        except OSError:
-            time.sleep(0.1)
-    raise RuntimeError("stubs/crm.py did not start")
-
-
-def new_folder():
-    folder = tempfile.mkdtemp()
-    for name in os.listdir(BUILD):
-        shutil.copy(os.path.join(BUILD, name), folder)
+def new_folder(name):
+    folder = os.path.join(TMP, name)
+    shutil.copytree(os.path.join(ROOT, "src", "bin", "Debug", "net48"), folder)
     return folder
 
 
@@ -46,47 +30,44 @@ def add_calls(folder, *callers):
 
 
 def run(folder):
+    # Returns the exit code, what stubs/crm.py took ("userid phone" a request) and ktidx.txt.
     env = dict(os.environ, http_proxy="http://127.0.0.1:%d" % port)
-    return subprocess.run(["mono", os.path.join(folder, "sqlProc.exe"), "user7"], cwd=folder, env=env).returncode
-
-
-def received():
-    # What stubs/crm.py printed since the last call, "userid phone" a request.
-    return [line.split() for line in out.readlines()]
-
-
-def saved(folder):
+    rc = subprocess.run(["mono", os.path.join(folder, "sqlProc.exe"), "user7"], cwd=folder, env=env).returncode
     path = os.path.join(folder, "ktidx.txt")
-    return open(path, encoding="utf-8-sig").read() if os.path.exists(path) else None
+    idx = open(path, encoding="utf-8-sig").read() if os.path.exists(path) else None
+    return rc, [line.split() for line in out.readlines()], idx
 
 
-out_path = tempfile.mktemp()
-crm, port = start_crm(out_path)
+with socket.socket() as s:
+    s.bind(("127.0.0.1", 0))
+    port = s.getsockname()[1]
+out_path = os.path.join(TMP, "crm.out")
+crm = subprocess.Popen([sys.executable, os.path.join(ROOT, "stubs", "crm.py"), str(port)], stdout=open(out_path, "w"))
 out = open(out_path)
 try:
+    for _ in range(100):
+        try:
+            socket.create_connection(("127.0.0.1", port), 0.1).close()
+            break
+        except OSError:
+            time.sleep(0.1)
+
     # The job: a first run marks the newest row; the next sends each new 010 caller once.
-    folder = new_folder()
+    folder = new_folder("job")
     add_calls(folder, "01000000001", "0212345678", "01011112222")
-    rc = run(folder)
-    sent = received()
-    check("first run sends only the newest row", rc == 0 and sent == [["user7", "01011112222"]]
-          and saved(folder) == "3", (rc, sent, saved(folder)))
+    got = run(folder)
+    check("first run sends only the newest row", got == (0, [["user7", "01011112222"]], "3"), got)
     add_calls(folder, "01033334444", "0215550000", "01033334444", "01055556666", "0317770000")
-    rc = run(folder)
-    sent = received()
-    check("next run sends new 010 callers once, in order", rc == 0 and saved(folder) == "8"
-          and sent == [["user7", "01033334444"], ["user7", "01055556666"]], (rc, sent, saved(folder)))
-    shutil.rmtree(folder)
+    got = run(folder)
+    check("next run sends new 010 callers once, in order",
+          got == (0, [["user7", "01033334444"], ["user7", "01055556666"]], "8"), got)
 
     # No call log: nothing is sent and no position is written.
-    folder = new_folder()
-    rc = run(folder)
-    sent = received()
-    check("no call log sends nothing", rc == 0 and sent == [] and saved(folder) is None, (rc, sent, saved(folder)))
-    shutil.rmtree(folder)
+    got = run(new_folder("nolog"))
+    check("no call log sends nothing", got == (0, [], None), got)
 finally:
     crm.kill()
-    os.remove(out_path)
+    shutil.rmtree(TMP)
 
 print("%d passed, %d failed" % (results.count(True), results.count(False)))
 sys.exit(0 if all(results) else 1)
