@@ -16,7 +16,8 @@ def check(name, ok, detail):
 
 def new_folder(name):
     folder = os.path.join(TMP, name)
-    shutil.copytree(os.path.join(ROOT, "src", "bin", "Debug", "net48"), folder)
+    shutil.copytree(os.path.join(ROOT, "src", "bin", "Debug", "net48"), folder,
+                    ignore=shutil.ignore_patterns("ktidx.txt"))
     return folder
 
 
