@@ -53,15 +53,16 @@ try:
         except OSError:
             time.sleep(0.1)
 
-    # The job: a first run marks the newest row; the next sends each new 010 caller once.
+    # The job: a first run marks the newest row; the next sends each new 010 caller once,
+    # a number inside one already sent included.
     folder = new_folder("job")
     add_calls(folder, "01000000001", "0212345678", "01011112222")
     got = run(folder)
     check("first run sends only the newest row", got == (0, [["user7", "01011112222"]], "3"), got)
-    add_calls(folder, "01033334444", "0215550000", "01033334444", "01055556666", "0317770000")
+    add_calls(folder, "01033334444", "0215550000", "01033334444", "0103333444", "01055556666", "0317770000")
     got = run(folder)
     check("next run sends new 010 callers once, in order",
-          got == (0, [["user7", "01033334444"], ["user7", "01055556666"]], "8"), got)
+          got == (0, [["user7", "01033334444"], ["user7", "0103333444"], ["user7", "01055556666"]], "9"), got)
 
     # No call log: nothing is sent and no position is written.
     got = run(new_folder("nolog"))
