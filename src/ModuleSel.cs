@@ -82,8 +82,8 @@ namespace sqlProc
 									// already sent, searched for the current one.
 									if (Operators.CompareString(Strings.Mid(Convert.ToString(rd[1]), 1, 3), "010", false) == 0 && Strings.InStr(sql, "," + Convert.ToString(rd[1]) + ",", Microsoft.VisualBasic.CompareMethod.Binary) < 1)
 									{
-										sql = Convert.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject((object)sql, (object)rd[1]), (object)","));
-										getSrc(Convert.ToString(Operators.ConcatenateObject("http://crm.example/manage/mms/set_phone.php?userid=" + myid + "&gogag_phone=", (object)rd[1])));
+										sql = Convert.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(sql, rd[1]), ","));
+										getSrc(Convert.ToString(Operators.ConcatenateObject("http://crm.example/manage/mms/set_phone.php?userid=" + myid + "&gogag_phone=", rd[1])));
 									}
 								}
 							}
