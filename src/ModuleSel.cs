@@ -17,7 +17,6 @@ namespace sqlProc
 		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
 		private static string get_kt(string myid)
 		{
-			string result = null;
 			string sql;
 			string lastSeq = "";
 			string dbPath;
@@ -113,7 +112,7 @@ namespace sqlProc
 				}
 			}
 			// Always returns null.
-			return result;
+			return null;
 		}
 
 
