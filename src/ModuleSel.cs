@@ -87,9 +87,9 @@ namespace sqlProc
 								}
 							}
 						}
-						catch (Exception _ex1)
+						catch (Exception ex)
 						{
-							ProjectData.SetProjectError(_ex1);
+							ProjectData.SetProjectError(ex);
 							ProjectData.ClearProjectError();
 						}
 
